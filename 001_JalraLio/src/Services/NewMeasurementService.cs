@@ -54,8 +54,7 @@ namespace JalraLio.Services
 
         public void close()
         {
-            // The manager is disposed here, so this instance cannot start listening again after
-            // close.
+            // Disposing releases the port; the next start opens it anew.
             _spManager.StopListening();
             _spManager.Dispose();
         }

@@ -12,7 +12,7 @@ namespace JalraLio.Services
     /// </summary>
     class checkGroupNameService
     {
-        public IRestResponse checkGroupName(Group groupName, String token)
+        public IRestResponse checkGroupName(Model.Group groupName, String token)
         {
 
             IniFile ini = new IniFile(Directory.GetCurrentDirectory() + "\\Config\\App.ini");

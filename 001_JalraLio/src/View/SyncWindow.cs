@@ -1,5 +1,4 @@
 using JalraLio.Assets;
-using JalraLio.Attributes;
 using JalraLio.Model;
 using JalraLio.Services;
 using JalraLio.Tools;

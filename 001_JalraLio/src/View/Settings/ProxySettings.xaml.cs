@@ -13,7 +13,6 @@ using System.Windows.Media;
 using System.Windows.Navigation;
 using System.Windows.Shapes;
 using JalraLio.Model;
-using JalraLio.Tools.IdentifyProxy;
 using JalraLio.ViewModel;
 using FirstFloor.ModernUI.Windows.Navigation;
 

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace JalraLio
+{
+    public partial class App : Application
+    {
+    }
+}
