@@ -18,9 +18,9 @@ namespace UIShell.Tests
         public void LinkLayerRegistryAndCurrentLinkLayer()
         {
             LLCManager manager = LLCManager.Instance;
-            Assert.IsType<TestLLC>(manager.LLCDictionary["TestLLC"]);
+            Assert.IsType<UIShellHost.EchoLLC>(manager.LLCDictionary["EchoLLC"]);
 
-            manager.SetCurrentLLC("TestLLC");
+            manager.SetCurrentLLC("EchoLLC");
             TestChannel channel = new TestChannel { Reply = new[] { new byte[] { 7, 8 } } };
             manager.CurrentLLC.Infromation = new byte[] { 1 };
             List<byte> read = new List<byte>();
@@ -35,14 +35,15 @@ namespace UIShell.Tests
         public void ApplicationLayerRegistryAndCurrentApplicationLayer()
         {
             ALManager manager = ALManager.Instance;
-            Assert.IsType<TestAL>(manager.ALDictionary["TestAL"]);
+            Assert.IsType<UIShellHost.EchoAL>(manager.ALDictionary["EchoAL"]);
 
-            manager.SetCurrentAL("TestAL");
+            manager.SetCurrentAL("EchoAL");
             TestChannel channel = new TestChannel { Reply = new[] { new byte[] { 0xAB, 0xCD } } };
-            object reply = manager.CurrentAL.GetService(DTO.NewDTONoTime(channel, new TestChoice(), bytes => new OctetString(bytes)));
+            UIShellHost.EchoRequest request = new UIShellHost.EchoRequest { Value = new UIShellHost.EchoRequest.GetRequest { Data = new OctetString("0A0B") } };
+            object reply = manager.CurrentAL.GetService(DTO.NewDTONoTime(channel, request, bytes => new OctetString(bytes)));
 
             Assert.Equal("ABCD", reply.ToString());
-            Assert.Equal(new byte[] { 1 }, channel.Writes[0]);
+            Assert.Equal(new byte[] { 1, 0x0A, 0x0B }, channel.Writes[0]);
 
             manager.SetCurrentAL("none");
             Assert.Null(manager.CurrentAL);

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading;
 using UIShell.ALService;
 using UIShell.CommService;
-using UIShell.LLCService;
 using UIShell.OSGi;
 using Xunit;
 
@@ -15,6 +14,7 @@ namespace UIShell.Tests
     {
         public static readonly BundleContext Context = new BundleContext();
         public static readonly Bundle Owner = new Bundle(typeof(TestHost).Assembly);
+        public static readonly Bundle Example = new Bundle(typeof(UIShellHost.EchoAL).Assembly);
 
         static TestHost()
         {
@@ -26,8 +26,8 @@ namespace UIShell.Tests
                 "<Channel Type='UIShell.Tests.PlainChannel' Param='' BlockSize='' OverTime=''/>");
             Context.AddExtension("UIShell.Channel", Owner,
                 "<Channel Type='UIShell.Tests.SecondTestChannel' Param='other' BlockSize='1' OverTime='1'/>");
-            Context.AddExtension("UIShell.LLC", Owner, "<!-- link layer --><LLC Type='UIShell.Tests.TestLLC'/>");
-            Context.AddExtension("UIShell.AL", Owner, "<!-- application layer --><AL Type='UIShell.Tests.TestAL'/>");
+            Context.AddExtension("UIShell.LLC", Example, "<!-- link layer --><LLC Type='UIShellHost.EchoLLC'/>");
+            Context.AddExtension("UIShell.AL", Example, "<!-- application layer --><AL Type='UIShellHost.EchoAL'/>");
         }
 
         public static void Start()
@@ -125,49 +125,6 @@ namespace UIShell.Tests
         public PlainChannel()
         {
             Setting.ChannelType = "Plain";
-        }
-    }
-
-    public class TestLLC : LLCBaseService
-    {
-        private string mType = "TestLLC";
-
-        public override string LLCType
-        {
-            get { return mType; }
-            set { mType = value; }
-        }
-
-        public override bool RequestData(IChannel channel, ref List<byte> pRetByteList)
-        {
-            pRetByteList.AddRange(channel.Request(Infromation, true));
-            return pRetByteList.Count > 0;
-        }
-    }
-
-    public class TestAL : ALBaseService
-    {
-        private string mType = "TestAL";
-
-        public override string ALType
-        {
-            get { return mType; }
-            set { mType = value; }
-        }
-
-        public override object GetService(DTO dto)
-        {
-            return dto.BytesToResponseObj(dto.Channel.Request(new byte[] { (byte)dto.RequestObj.GetFieldIndex(new TestChoice.Get()) }, true));
-        }
-
-        public override object SetService(DTO dto)
-        {
-            return null;
-        }
-
-        public override object ActionService(DTO dto)
-        {
-            return null;
         }
     }
 
