@@ -166,6 +166,7 @@ namespace JalraLio.View {
 
             // Each Tag must be a culture name that CultureInfo accepts, because Lang_Switcher
             // builds the culture from it. TabIndex is the number saved as CultureIndex.
+            MenuItem all = new MenuItem(); all.Header = JalraLio.Resources.Resource.LANGUAGE_SWITCHER; all.Click += new RoutedEventHandler(lang_switcher); language.Items.Add(all); language.Items.Add(new Separator());
             MenuItem bg = new MenuItem(); bg.Header = "български"; bg.Click += new RoutedEventHandler(Lang_Switcher); bg.TabIndex = 0; bg.Tag = "bg-BG"; language.Items.Add(bg); if(cultureInfo == "bg-BG") { bg.IsChecked = true; }
             MenuItem es = new MenuItem(); es.Header = "Español"; es.Click += new RoutedEventHandler(Lang_Switcher); es.TabIndex = 1; es.Tag = "es-ES"; language.Items.Add(es); if(cultureInfo == "es-ES") { es.IsChecked = true; }
             MenuItem cs = new MenuItem(); cs.Header = "Čeština"; cs.Click += new RoutedEventHandler(Lang_Switcher); cs.TabIndex = 2; cs.Tag = "cs-CZ"; language.Items.Add(cs); if(cultureInfo == "cs-CZ") { cs.IsChecked = true; }
@@ -196,6 +197,7 @@ namespace JalraLio.View {
             help.Click += new RoutedEventHandler(Help);
             settings.Header = JalraLio.Resources.Resource.SIDEBAR_SETTINGS;
             settings.Click += new RoutedEventHandler(blutoothSettings);
+            MenuItem proxy = new MenuItem(); proxy.Header = JalraLio.Resources.Resource.PROXY_CONFIGURATION; proxy.Click += new RoutedEventHandler(proxySetting);
             Support.Header = JalraLio.Resources.Resource.HEADER_SUPPORT;
             Support.Click += new RoutedEventHandler(contactUrl);
             Log_Out.Header = JalraLio.Resources.Resource.HEADER_DISCONNECT;
@@ -221,6 +223,7 @@ namespace JalraLio.View {
             menu.Items.Add(panel);
             menu.Items.Add(_sep);
             menu.Items.Add(settings);
+            menu.Items.Add(proxy);
             menu.Items.Add(language);
             menu.Items.Add(help);
             menu.Items.Add(Support);
@@ -305,7 +308,7 @@ namespace JalraLio.View {
         }
         private void Help(object sender, RoutedEventArgs e) {
             ModernFrame c_Frame = NavigationHelper.FindFrame("_top", this);
-            NavigationService.NavigateTo("/View/HelpWindow.xaml", c_Frame);
+            NavigationService.NavigateTo("/View/HelpMeasurementWindow.xaml", c_Frame);
         }
         private void blutoothSettings(object sender, RoutedEventArgs e) {
             ModernFrame c_Frame = NavigationHelper.FindFrame("_top", this);

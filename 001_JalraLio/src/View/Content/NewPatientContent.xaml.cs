@@ -375,7 +375,7 @@ namespace JalraLio.View.Content
                 {
                     timer.Enabled = false; timer.Stop();
                     var frame = FirstFloor.ModernUI.Windows.Navigation.NavigationHelper.FindFrame("_top", this);
-                    Tools.NavigationService.NavigateTo("/View/SettingsWindow.xaml", frame);
+                    Tools.NavigationService.NavigateTo("/View/Settings/BluetoothSettings.xaml", frame);
                 }
             }
             else if (weight.Text != "")
