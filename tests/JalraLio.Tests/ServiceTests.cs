@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using JalraLio.Model;
 using JalraLio.Services;
 using Newtonsoft.Json.Linq;
@@ -63,6 +64,22 @@ namespace JalraLio.Tests
 
                 Assert.Throws<FormatException>(() => new AuthService().login_check(new AuthModel { email = "a", password = "b" }));
                 Assert.Empty(server.Received);
+            }
+        }
+
+        [Theory]
+        [InlineData("true", HttpStatusCode.OK, true)]
+        [InlineData("true", HttpStatusCode.Unauthorized, false)]
+        [InlineData("false", HttpStatusCode.OK, false)]
+        public void StayingSignedInNeedsTheChoiceAndATokenTheServiceAccepts(string keep, HttpStatusCode status, bool signedIn)
+        {
+            using (Workspace workspace = new Workspace())
+            using (TestServer server = new TestServer("[]", status))
+            {
+                workspace.WriteConfig("App.ini", "[URL]\nBaseUrl=" + server.BaseUrl + "\nPatientList=/api/patients\n");
+                workspace.WriteConfig("User.ini", "[UserToken]\nToken=tok\n[RememberMe]\nKeep=" + keep + "\n");
+
+                Assert.Equal(signedIn, Tools.Tools.keep_Me_SignedIn());
             }
         }
     }

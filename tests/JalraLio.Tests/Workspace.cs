@@ -50,7 +50,7 @@ namespace JalraLio.Tests
         public readonly List<string> Received = new List<string>();
         public string Method, Path, Body, Authorization, Application;
 
-        public TestServer(string reply)
+        public TestServer(string reply, HttpStatusCode status = HttpStatusCode.OK)
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -76,6 +76,7 @@ namespace JalraLio.Tests
                         }
                         Received.Add(Path);
                         byte[] bytes = Encoding.UTF8.GetBytes(reply);
+                        context.Response.StatusCode = (int)status;
                         context.Response.ContentType = "application/json";
                         context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                         context.Response.Close();
