@@ -8,7 +8,6 @@ using System.Windows.Markup;
 using System.Windows.Media;
 
 [assembly: XmlnsDefinition("http://firstfloorsoftware.com/ModernUI", "FirstFloor.ModernUI.Windows.Controls")]
-[assembly: XmlnsDefinition("http://firstfloorsoftware.com/ModernUI", "FirstFloor.ModernUI.Presentation")]
 
 namespace FirstFloor.ModernUI.Presentation
 {

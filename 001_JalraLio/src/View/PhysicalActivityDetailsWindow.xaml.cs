@@ -19,15 +19,15 @@ namespace JalraLio.View
 
         private static void fillTable(Grid table, string prefix, int columns)
         {
+            for (int row = 0; row <= 5; row++)
+            {
+                table.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            }
             for (int col = 1; col <= columns; col++)
             {
                 table.ColumnDefinitions.Add(new ColumnDefinition());
                 addCell(table, Resource.ResourceManager.GetString(prefix + "COL_" + col + "_HEADER", Resource.Culture), 0, col - 1, FontWeights.Bold);
-            }
-            for (int row = 0; row <= 5; row++)
-            {
-                table.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-                for (int col = 1; row > 0 && col <= columns; col++)
+                for (int row = 1; row <= 5; row++)
                 {
                     addCell(table, Resource.ResourceManager.GetString(prefix + "ROW_" + row + "_COL_" + col, Resource.Culture), row, col - 1, FontWeights.Normal);
                 }
