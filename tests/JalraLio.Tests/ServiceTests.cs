@@ -67,6 +67,20 @@ namespace JalraLio.Tests
             }
         }
 
+        [Fact]
+        public void ConnectionIsCheckedAgainstTheServiceInAppIni()
+        {
+            using (Workspace workspace = new Workspace())
+            {
+                using (TestServer server = new TestServer("{}"))
+                {
+                    workspace.WriteConfig("App.ini", "[URL]\nBaseUrl=" + server.BaseUrl + "\n");
+                    Assert.True(Tools.Tools.CheckForInternetConnection(new System.Timers.Timer()));
+                }
+                Assert.False(Tools.Tools.CheckForInternetConnection(new System.Timers.Timer()));
+            }
+        }
+
         [Theory]
         [InlineData("true", HttpStatusCode.OK, true)]
         [InlineData("true", HttpStatusCode.Unauthorized, false)]

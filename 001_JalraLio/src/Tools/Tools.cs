@@ -628,7 +628,7 @@ namespace JalraLio.Tools
             Console.WriteLine("CheckForInternetConnection: "+ DateTime.Now);
             IniFile app = new IniFile(Directory.GetCurrentDirectory() + @"\Config\App.ini");
             IniFile prox = new IniFile(Directory.GetCurrentDirectory() + @"\Config\Proxy.ini");
-            var baseURL = "https://portal.example";
+            var baseURL = app.Read("BaseUrl", "URL");
 
             try
             {
@@ -769,7 +769,7 @@ namespace JalraLio.Tools
             else
             {
                 IniFile prox = new IniFile(Directory.GetCurrentDirectory() + @"\Config\Proxy.ini");
-                var baseURL = "https://portal.example";
+                var baseURL = new IniFile(Directory.GetCurrentDirectory() + @"\Config\App.ini").Read("BaseUrl", "URL");
 
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;

@@ -140,7 +140,7 @@ namespace JalraLio.View.Settings
         private async void saveProxyData(object sender, RoutedEventArgs e)
         {
             IniFile MyIni = new IniFile(Directory.GetCurrentDirectory() + "\\Config\\Proxy.ini");
-            string url = "https://connectivity-check.example";
+            string url = new IniFile(Directory.GetCurrentDirectory() + "\\Config\\App.ini").Read("BaseUrl", "URL");
             MyIni.Write("ProxyUsed", "true", "Proxy");
             MyIni.Write("ProxyAddress", ProxyAddress.Text, "Proxy");
             MyIni.Write("ProxyPort", ProxyPort.Text, "Proxy");
