@@ -169,10 +169,9 @@ namespace JalraLio.Services
                 _newMeasurement.a200 = _newMeasurement.a200.Remove(0, 1);
             }
 
-            // Reads characters 1 to 3 of a50 after the zero is trimmed and divides by 10. For a50
-            // "0123", trimmed to "123", this is "23" and gives 2.3. A trimmed value shorter than 4
-            // characters makes Substring(1, 3) throw.
-            _newMeasurement.phaseAngle = (float.Parse(_newMeasurement.a50.Substring(1, 3)) / 10).ToString();
+            // Reads the first three characters of a50 after the zero is trimmed and divides by 10.
+            // For a50 "0065", trimmed to "065", this gives 6.5.
+            _newMeasurement.phaseAngle = (float.Parse(_newMeasurement.a50.Substring(0, 3)) / 10).ToString();
 
             // The timestamp is the local PC clock when the frame is parsed, not a time read from
             // the device.
