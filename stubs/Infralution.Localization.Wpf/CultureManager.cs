@@ -1,4 +1,5 @@
-// Stand-in for Infralution.Localization.Wpf, which no package registry serves: the UI culture switch JalraLio uses.
+// Stand-in for Infralution.Localization.Wpf, which no package registry serves: JalraLio's language switch. The culture
+// it sets is both the UI culture the resources are read in and the formatting culture numbers are read in.
 using System.Globalization;
 using System.Threading;
 
@@ -7,7 +8,8 @@ namespace Infralution.Localization.Wpf
     public static class CultureManager
     {
         /// <summary>
-        /// The culture the program's resources are read in, for the current thread and the threads started after.
+        /// The culture the program's resources and numbers are read in, for the current thread and the threads
+        /// started after.
         /// </summary>
         public static CultureInfo UICulture
         {
@@ -15,7 +17,9 @@ namespace Infralution.Localization.Wpf
             set
             {
                 Thread.CurrentThread.CurrentUICulture = value;
+                Thread.CurrentThread.CurrentCulture = value;
                 CultureInfo.DefaultThreadCurrentUICulture = value;
+                CultureInfo.DefaultThreadCurrentCulture = value;
             }
         }
     }

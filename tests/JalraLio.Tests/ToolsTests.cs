@@ -1,6 +1,6 @@
 using System.Globalization;
 using System.IO;
-using System.Threading;
+using Infralution.Localization.Wpf;
 using JalraLio.Model;
 using Newtonsoft.Json;
 using Xunit;
@@ -34,8 +34,8 @@ namespace JalraLio.Tests
         [InlineData("fr-FR", "72,5", "14", "13,9")]
         public void WeightIsReadInTheChosenLanguageWithin14To250(string culture, string valid, string limit, string outside)
         {
-            CultureInfo previous = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
+            CultureInfo previous = CultureManager.UICulture;
+            CultureManager.UICulture = new CultureInfo(culture);
             try
             {
                 using (Workspace workspace = new Workspace())
@@ -50,7 +50,7 @@ namespace JalraLio.Tests
             }
             finally
             {
-                Thread.CurrentThread.CurrentCulture = previous;
+                CultureManager.UICulture = previous;
             }
         }
     }
