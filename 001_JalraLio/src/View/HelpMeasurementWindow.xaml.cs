@@ -1,4 +1,5 @@
 using FirstFloor.ModernUI.Windows.Controls;
+using FirstFloor.ModernUI.Windows.Navigation;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -62,6 +63,11 @@ namespace JalraLio.View
             }
 
             previous.IsEnabled = false;
+        }
+
+        private void patientList_Click(object sender, RoutedEventArgs e)
+        {
+            Tools.NavigationService.NavigateTo("/View/Content/PatientListContent.xaml", NavigationHelper.FindFrame("_top", this));
         }
     }
 }

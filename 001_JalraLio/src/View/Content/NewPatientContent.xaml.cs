@@ -107,6 +107,13 @@ namespace JalraLio.View.Content
             Tools.NavigationService.NavigateTo("/View/TaskWindow.xaml", frame);
         }
 
+        private void newGroup_Click(object sender, RoutedEventArgs e)
+        {
+            timer.Enabled = false; timer.Stop();
+            var frame = FirstFloor.ModernUI.Windows.Navigation.NavigationHelper.FindFrame("_top", this);
+            Tools.NavigationService.NavigateTo("/View/PatientGroupWindow.xaml", frame);
+        }
+
         #region workerAllMeasurement
         private void workerAllMeasurement_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
