@@ -91,9 +91,7 @@ namespace UIShell.CommService
 
         public virtual void Close(BaseSetting pSetting)
         {
-            // Checks BeforeOpenAware, not BeforeCloseAware, so closing follows the same gate as
-            // opening.
-            if (BeforeOpenAware())
+            if (BeforeCloseAware())
             {
                 try
                 {
@@ -164,7 +162,7 @@ namespace UIShell.CommService
                         if ((i + 1) * size > pBytes.Count) thisBlkSize = pBytes.Count - size * i;
                         List<byte> sendBuffer = pBytes.GetRange(size * i, thisBlkSize);//从发送缓冲中获取要发送的数据
                         // A failed block only sets WRITE_FAILED; the loop goes on with the next
-                        // block, so the caller must check ErrorMsg.
+                        // block, and Request then skips the read.
                         try
                         {
                             Write(sendBuffer.ToArray());
@@ -239,7 +237,11 @@ namespace UIShell.CommService
                     System.Threading.Thread.Sleep(300);
                     BeforeRequestAware();
                     WritePort(sendBuffer);
-                    if (pResponse)
+                    if (mErrorMessage == ErrorMessage.WRITE_FAILED)
+                    {
+                        this.SendCustomMessage(CustomMessage.ERROR, "Write failed");
+                    }
+                    else if (pResponse)
                     {
                         bool isResult = ReadPort();
                         if (isResult)
@@ -299,8 +301,9 @@ namespace UIShell.CommService
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                SendCustomMessage(CustomMessage.ERROR, ex.Message);
             }
             finally
             {

@@ -77,6 +77,16 @@ namespace UIShell.CommService
                 catch {; }
                 if (channel != null)//覆盖默认参数
                 {
+                    if (Array.IndexOf(this._currentChannels, channel) >= 0)
+                    {
+                        // The type is already in an earlier slot: this meta gets its own channel
+                        // with the extension's defaults, so each keeps its own address and params.
+                        IChannel copy = System.Activator.CreateInstance(channel.GetType()) as IChannel;
+                        copy.Setting.DefaultChannelParam = channel.Setting.DefaultChannelParam;
+                        copy.Setting.OvertTime = channel.Setting.OvertTime;
+                        copy.Setting.BlockSize = channel.Setting.BlockSize;
+                        channel = copy;
+                    }
                     this._currentChannels[i] = channel;
                     this._currentChannels[i].Setting.CommParam = metas[i].CommParam;
                     this._currentChannels[i].Setting.Address = metas[i].CommAddress;

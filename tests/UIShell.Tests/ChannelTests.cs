@@ -30,6 +30,17 @@ namespace UIShell.Tests
             Assert.Equal("COM4,115200", manager.CurrentChannels[0].Setting.CommParam);
             Assert.Equal("00:11", manager.CurrentChannels[0].Setting.Address);
             Assert.Null(manager.CurrentChannels[1]);
+
+            // Two metas of one type, e.g. two serial ports, get a channel each.
+            manager.SetChannels(new[]
+            {
+                new ChannelMeta { CommType = "Test", CommParam = "COM4,115200", CommAddress = "00:11" },
+                new ChannelMeta { CommType = "Test", CommParam = "COM5,9600", CommAddress = "00:22" }
+            });
+            Assert.Equal("00:11", manager.CurrentChannels[0].Setting.Address);
+            Assert.Equal("COM5,9600", manager.CurrentChannels[1].Setting.CommParam);
+            Assert.Equal("00:22", manager.CurrentChannels[1].Setting.Address);
+            Assert.Equal(4, manager.CurrentChannels[1].Setting.BlockSize);
         }
 
         [Fact]
@@ -120,6 +131,16 @@ namespace UIShell.Tests
             Assert.Equal(new[] { true, false }, opened);
             Assert.Equal(ChannelStatus.Running, channel.StatusWhileWriting[0]);
             Assert.Equal(ChannelStatus.Idel, channel.Status);
+        }
+
+        [Fact]
+        public void CloseWithASettingFollowsTheCloseGate()
+        {
+            GatedChannel channel = new GatedChannel();
+            channel.Open(channel.Setting);
+            Assert.True(channel.IsOpen());
+            channel.Close(channel.Setting);
+            Assert.False(channel.IsOpen());
         }
 
         [Fact]

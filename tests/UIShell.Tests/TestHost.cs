@@ -116,6 +116,22 @@ namespace UIShell.Tests
         }
     }
 
+    /// <summary>
+    /// Opens only while closed and closes only while open.
+    /// </summary>
+    public class GatedChannel : TestChannel
+    {
+        protected override bool BeforeOpenAware()
+        {
+            return !IsOpen();
+        }
+
+        protected override bool BeforeCloseAware()
+        {
+            return IsOpen();
+        }
+    }
+
     public class SecondTestChannel : TestChannel
     {
     }
