@@ -169,11 +169,12 @@ namespace UIShell.ALService
                     // Pads with trailing zeros to a whole number of bytes, e.g. "101" becomes
                     // "10100000".
                     string strReal = len % 8 == 0 ? mValue : mValue.PadRight((len / 8 + 1) * 8, '0');
-                    // The length is written in bits of the padded string; from 128 bits up a long
-                    // form is used: 0x80 plus the count of length bytes, then those bytes.
+                    // The length is written in bits of the value, without the padding; from 128
+                    // padded bits up a long form is used: 0x80 plus the count of length bytes, then
+                    // those bytes.
                     if (strReal.Length >= 128)
                     {
-                        byte[] bts = Helper.Xint2Byte(strReal.Length);
+                        byte[] bts = Helper.Xint2Byte(len);
                         byte header = (byte)bts.Length;
                         header |= 0x80;
                         list.Add(header);
@@ -186,9 +187,9 @@ namespace UIShell.ALService
                     }
                     else
                     {
-                        // Short form: one byte holding the padded bit count, e.g. 8 for "101",
-                        // followed by the data bytes.
-                        list.Add((byte)strReal.Length);
+                        // Short form: one byte holding the bit count, e.g. 3 for "101", followed by
+                        // the data bytes.
+                        list.Add((byte)len);
                         for (int i = 0; i < strReal.Length / 8; i++)
                         {
                             list.Add(Convert.ToByte(strReal.Substring(i * 8, 8), 2));
@@ -206,6 +207,7 @@ namespace UIShell.ALService
                     if ((value[0] & 0x80) == 0x80)
                     {
                         byte lenOfLen = (byte)(value[0] & 0x7f);
+                        if (value.Length < 1 + lenOfLen) return;
                         byte[] lenOfByte = new byte[lenOfLen];
                         Array.Copy(value, 1, lenOfByte, 0, lenOfLen);
                         List<byte> list = new List<byte>();
@@ -259,9 +261,8 @@ namespace UIShell.ALService
                 if (!String.IsNullOrEmpty(mValue) && mValue.Length > 0)
                 {
                     int len8 = mValue.Length % 8 == 0 ? mValue.Length / 8 : mValue.Length / 8 + 1;
-                    // This switches to long form at 128 data bytes, while the getter switches at
-                    // 128 bits, so the two can disagree for 128 to 1023 bits.
-                    return len8 >= 128 ? 1 + Helper.Xint2Byte((uint)mValue.Length).Length + len8 : 1 + len8;
+                    // Long form from 128 padded bits, as in the getter.
+                    return len8 * 8 >= 128 ? 1 + Helper.Xint2Byte((uint)mValue.Length).Length + len8 : 1 + len8;
                 }
 
                 return 0;

@@ -45,8 +45,11 @@ namespace UIShell.Tests
         [Fact]
         public void BitStringShortFormPadsAndTrims()
         {
-            Assert.Equal(new byte[] { 8, 0xA0 }, new BitString("101").BitStringBytes);
+            Assert.Equal(new byte[] { 3, 0xA0 }, new BitString("101").BitStringBytes);
             Assert.Equal(2, new BitString("101").ValueCodeBytesLength);
+            BitString roundTrip = new BitString();
+            roundTrip.BitStringBytes = new BitString("101").BitStringBytes;
+            Assert.Equal("101", roundTrip.BitStringValue);
 
             BitString decoded = new BitString();
             decoded.BitStringBytes = new byte[] { 3, 0xA0 };
@@ -70,6 +73,7 @@ namespace UIShell.Tests
             Assert.Equal(bits, decoded.BitStringValue);
 
             Assert.Equal(new byte[] { 0x81, 0x80 }, new BitString(bits.Substring(0, 128)).BitStringBytes.Take(2).ToArray());
+            Assert.Equal(18, new BitString(bits.Substring(0, 128)).ValueCodeBytesLength);
         }
     }
 }
