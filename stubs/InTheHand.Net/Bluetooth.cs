@@ -83,8 +83,15 @@ namespace InTheHand.Net.Sockets
         }
     }
 
-    public class BluetoothClient
+    public class BluetoothClient : IDisposable
     {
+        /// <summary>
+        /// Releases the radio handle; this stand-in holds none.
+        /// </summary>
+        public void Dispose()
+        {
+        }
+
         public BluetoothDeviceInfo[] DiscoverDevices(int maxDevices, bool authenticated, bool remembered, bool unknown)
         {
             List<BluetoothDeviceInfo> devices = new List<BluetoothDeviceInfo>();

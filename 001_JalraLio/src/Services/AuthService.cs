@@ -23,7 +23,7 @@ namespace JalraLio.Services
             string ProxyAddress = iniProxy.Read("ProxyAddress", "Proxy");
             string ProxyPort = iniProxy.Read("ProxyPort", "Proxy");
             string ProxyUserName = iniProxy.Read("ProxyUserName", "Proxy");
-            string ProxyPwd = iniProxy.Read("ProxyPwd", "Proxy");
+            string ProxyPwd = Tools.Tools.unprotectPassword(iniProxy.Read("ProxyPwd", "Proxy"));
 
             // Proxy settings apply only when ProxyUsed reads "true" in any letter case; otherwise
             // the client connects directly.

@@ -28,7 +28,7 @@ namespace JalraLio.Services {
             string ProxyAddress = iniProxy.Read("ProxyAddress", "Proxy");
             string ProxyPort = iniProxy.Read("ProxyPort", "Proxy");
             string ProxyUserName = iniProxy.Read("ProxyUserName", "Proxy");
-            string ProxyPwd = iniProxy.Read("ProxyPwd", "Proxy");
+            string ProxyPwd = Tools.Tools.unprotectPassword(iniProxy.Read("ProxyPwd", "Proxy"));
 
             // ProxyUsed is compared without regard to case, and any other value leaves the client
             // without a proxy.

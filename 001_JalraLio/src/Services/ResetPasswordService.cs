@@ -31,7 +31,7 @@ namespace JalraLio.Services
             string ProxyAddress = iniProxy.Read("ProxyAddress", "Proxy");
             string ProxyPort = iniProxy.Read("ProxyPort", "Proxy");
             string ProxyUserName = iniProxy.Read("ProxyUserName", "Proxy");
-            string ProxyPwd = iniProxy.Read("ProxyPwd", "Proxy");
+            string ProxyPwd = Tools.Tools.unprotectPassword(iniProxy.Read("ProxyPwd", "Proxy"));
 
             // The proxy and its credentials are used only when ProxyUsed is "true", ignoring case.
             if (iniProxy.Read("ProxyUsed", "Proxy").ToLower().Equals("true"))

@@ -31,7 +31,7 @@ namespace JalraLio.Services
             string ProxyAddress = iniProxy.Read("ProxyAddress", "Proxy");
             string ProxyPort = iniProxy.Read("ProxyPort", "Proxy");
             string ProxyUserName = iniProxy.Read("ProxyUserName", "Proxy");
-            string ProxyPwd = iniProxy.Read("ProxyPwd", "Proxy");
+            string ProxyPwd = Tools.Tools.unprotectPassword(iniProxy.Read("ProxyPwd", "Proxy"));
 
             // The proxy and its credentials are set only when ProxyUsed is "true" in any letter
             // case.

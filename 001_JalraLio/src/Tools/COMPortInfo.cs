@@ -43,15 +43,21 @@ namespace JalraLio.Tools
             var objectQuery = new ObjectQuery("SELECT * FROM Win32_SerialPort");
             var comPortSearcher = new ManagementObjectSearcher(connectionScope, objectQuery);
 
-            var ports = comPortSearcher.Get().Cast<ManagementObject>().Select(s => new
+            var collection = comPortSearcher.Get();
+            var ports = collection.Cast<ManagementObject>().Select(s =>
             {
-                DeviceID = s["DeviceID"],
-                PNPDeviceID = s["PNPDeviceID"]
+                using (s)
+                    return new
+                    {
+                        DeviceID = s["DeviceID"],
+                        PNPDeviceID = s["PNPDeviceID"]
+                    };
             });
 
-            // Disposes the searcher once the lazily evaluated query has been enumerated inside
-            // this block.
+            // Disposes the searcher, the collection and each port's object once the lazily
+            // evaluated query has been enumerated inside this block.
             using (comPortSearcher)
+            using (collection)
             {
                 foreach (var port in ports)
                 {

@@ -21,6 +21,7 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Security.AccessControl;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Principal;
 using System.Text;
@@ -60,8 +61,8 @@ namespace JalraLio.Tools
       {
         Regex re = new Regex(@"(COM\d+)");
         List<Com> ss = new List<Com>();
-        ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity");
-        ManagementObjectCollection collection = searcher.Get();
+        using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity"))
+        using (ManagementObjectCollection collection = searcher.Get())
         foreach (ManagementObject mo in collection)
         {
            Com s = new Com();
@@ -200,7 +201,7 @@ namespace JalraLio.Tools
             Ping pingSender = new Ping();
             try
             {
-                PingReply reply = await pingSender.SendPingAsync("https://portal.example", 3000, new byte[32], new PingOptions(64, true));
+                PingReply reply = await pingSender.SendPingAsync(new Uri(new IniFile(Directory.GetCurrentDirectory() + @"\Config\App.ini").Read("BaseUrl", "URL")).Host, 3000, new byte[32], new PingOptions(64, true));
             if (reply.Status == IPStatus.Success)
             {
                 msg.Visibility = Visibility.Hidden;
@@ -285,7 +286,10 @@ namespace JalraLio.Tools
         }
         public static bool validLimitsHeight(string height)
         {
-            height = height.Replace('.', ',');
+            if (getLocal() == "en")
+                height = height.Replace(',', '.');
+            else
+                height = height.Replace('.', ',');
             float h = float.Parse(height);
             if (h >= 100 && h <= 220)
             {
@@ -565,7 +569,7 @@ namespace JalraLio.Tools
             List<BluetoothDeviceInfo> devices = new List<BluetoothDeviceInfo>();
             try
             {
-                BluetoothClient bluetooth = new BluetoothClient();
+                using (BluetoothClient bluetooth = new BluetoothClient())
                 if (bluetooth != null)
                 {
                     BluetoothDeviceInfo[] infos = bluetooth.DiscoverDevices(10, true, true, false);
@@ -643,7 +647,7 @@ namespace JalraLio.Tools
                         var proxyAddress = prox.Read("ProxyAddress", "Proxy");
                         var proxyPort = prox.Read("ProxyPort", "Proxy");
                         var proxyUserName = prox.Read("ProxyUserName", "Proxy");
-                        var proxyPassword = prox.Read("ProxyPwd", "Proxy");
+                        var proxyPassword = unprotectPassword(prox.Read("ProxyPwd", "Proxy"));
 
                         client.Proxy = new WebProxy(proxyAddress, int.Parse(proxyPort));
                         client.Proxy.Credentials = new NetworkCredential(proxyUserName, proxyPassword);
@@ -714,8 +718,8 @@ namespace JalraLio.Tools
         }
         public static void SetFullControlPermissionsToEveryone(string path)
         {
-            // Get the built-in users group.
-            var usersIdentity = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
+            // Only the account that runs the program gets the rights, not every local user.
+            var usersIdentity = WindowsIdentity.GetCurrent().User;
             // Setup the new permission and access.
             var permission = new FileSystemAccessRule(
                usersIdentity,
@@ -731,7 +735,7 @@ namespace JalraLio.Tools
             bool result;
             security.ModifyAccessRule(AccessControlModification.Set, permission, out result);
             if (!result)
-                throw new InvalidOperationException("Failed to give full-control permission to all users for path " + path);
+                throw new InvalidOperationException("Failed to give full-control permission to the current user for path " + path);
             var inheritedPermission = new FileSystemAccessRule(
                usersIdentity,
                FileSystemRights.FullControl,
@@ -741,8 +745,29 @@ namespace JalraLio.Tools
             bool inheritedResult;
             security.ModifyAccessRule(AccessControlModification.Add, inheritedPermission, out inheritedResult);
             if (!inheritedResult)
-                throw new InvalidOperationException("Failed to give full-control permission inheritance to all users for " + path);
+                throw new InvalidOperationException("Failed to give full-control permission inheritance to the current user for " + path);
             pathInfo.SetAccessControl(security);
+        }
+
+        /// <summary>
+        /// The proxy password as Config\Proxy.ini keeps it: encrypted for the current Windows user, in base64.
+        /// </summary>
+        public static string protectPassword(string password)
+        {
+            return password == "" ? "" : Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
+        }
+
+        public static string unprotectPassword(string stored)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(stored), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception)
+            {
+                // A password saved before it was encrypted is read as it was written.
+                return stored;
+            }
         }
 
         public static bool CheckForInternetConnection(WebClient client, String baseURL)
@@ -779,7 +804,7 @@ namespace JalraLio.Tools
                     var proxyAddress = prox.Read("ProxyAddress", "Proxy");
                     var proxyPort = prox.Read("ProxyPort", "Proxy");
                     var proxyUserName = prox.Read("ProxyUserName", "Proxy");
-                    var proxyPassword = prox.Read("ProxyPwd", "Proxy");
+                    var proxyPassword = unprotectPassword(prox.Read("ProxyPwd", "Proxy"));
                     if (proxyAddress != "" && proxyPort != "" && proxyUserName != "" && proxyPassword != "")
                     {
                         client.Proxy = new WebProxy(proxyAddress, int.Parse(proxyPort));
@@ -810,6 +835,7 @@ namespace JalraLio.Tools
                     message.Foreground = new SolidColorBrush(Colors.Red);
                     message.BBCode = msg;
                 }
+                client.Dispose();
             }
 
             await Task.Delay(5000);

@@ -31,7 +31,7 @@ namespace JalraLio.View.Settings
 
         private void initializeProxy()
         {
-            if (!File.Exists(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "Proxy.ini")))
+            if (File.Exists(Directory.GetCurrentDirectory() + "\\Config\\Proxy.ini"))
             {
                 IniFile MyIni = new IniFile(Directory.GetCurrentDirectory() + "\\Config\\Proxy.ini");
                 if (MyIni.Read("ProxyUsed", "Proxy").ToLower().Equals("true"))
@@ -39,7 +39,7 @@ namespace JalraLio.View.Settings
                     string ProxyAddress = MyIni.Read("ProxyAddress", "Proxy");
                     string ProxyPort = MyIni.Read("ProxyPort", "Proxy");
                     string ProxyUserName = MyIni.Read("ProxyUserName", "Proxy");
-                    string ProxyPwd = MyIni.Read("ProxyPwd", "Proxy");
+                    string ProxyPwd = Tools.Tools.unprotectPassword(MyIni.Read("ProxyPwd", "Proxy"));
 
                     if (ProxyAddress != "" && ProxyPort != "" && ProxyUserName != "" && ProxyPwd != "")
                     {
@@ -141,11 +141,6 @@ namespace JalraLio.View.Settings
         {
             IniFile MyIni = new IniFile(Directory.GetCurrentDirectory() + "\\Config\\Proxy.ini");
             string url = new IniFile(Directory.GetCurrentDirectory() + "\\Config\\App.ini").Read("BaseUrl", "URL");
-            MyIni.Write("ProxyUsed", "true", "Proxy");
-            MyIni.Write("ProxyAddress", ProxyAddress.Text, "Proxy");
-            MyIni.Write("ProxyPort", ProxyPort.Text, "Proxy");
-            MyIni.Write("ProxyUserName", ProxyUserName.Text, "Proxy");
-            MyIni.Write("ProxyPwd", ProxyPwd.Password.ToString(), "Proxy");
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
@@ -156,9 +151,10 @@ namespace JalraLio.View.Settings
                 string ProxyPort = this.ProxyPort.Text;
                 string ProxyUserName = this.ProxyUserName.Text;
                 string ProxyPwd = this.ProxyPwd.Password.ToString();
-                if (ProxyAddress != "" && ProxyPort != "")
+                int port;
+                if (ProxyAddress != "" && int.TryParse(ProxyPort, out port) && port <= 65535)
                 {
-                    client.Proxy = new WebProxy(ProxyAddress, int.Parse(ProxyPort));
+                    client.Proxy = new WebProxy(ProxyAddress, port);
 
                     if (ProxyUserName != "" && ProxyPwd != "")
                     {
@@ -170,7 +166,7 @@ namespace JalraLio.View.Settings
                             MyIni.Write("ProxyAddress", ProxyAddress, "Proxy");
                             MyIni.Write("ProxyPort", ProxyPort, "Proxy");
                             MyIni.Write("ProxyUserName", ProxyUserName, "Proxy");
-                            MyIni.Write("ProxyPwd", ProxyPwd, "Proxy");
+                            MyIni.Write("ProxyPwd", Tools.Tools.protectPassword(ProxyPwd), "Proxy");
                             Tools.NavigationService.NavigateBack(NavigationHelper.FindFrame("_top", this));
                         }
                         else
@@ -201,12 +197,17 @@ namespace JalraLio.View.Settings
             else
             {
                 MyIni.Write("ProxyUsed", "false", "Proxy");
+                MyIni.Write("ProxyAddress", ProxyAddress.Text, "Proxy");
+                MyIni.Write("ProxyPort", ProxyPort.Text, "Proxy");
+                MyIni.Write("ProxyUserName", ProxyUserName.Text, "Proxy");
+                MyIni.Write("ProxyPwd", Tools.Tools.protectPassword(ProxyPwd.Password.ToString()), "Proxy");
                 ProxyAddress.Text = "";
                 ProxyPort.Text = "";
                 ProxyUserName.Text = "";
                 ProxyPwd.Password = "";
                 Tools.NavigationService.NavigateBack(NavigationHelper.FindFrame("_top", this));
             }
+            client.Dispose();
         }
 
         public static bool CheckForInternetConnection(WebClient client, string baseURL)
