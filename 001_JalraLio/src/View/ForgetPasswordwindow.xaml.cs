@@ -59,7 +59,11 @@ namespace JalraLio.View
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             resetProgress.Visibility = Visibility.Hidden;
-            if (status)
+            if (e.Error != null)
+            {
+                dlgWindow(e.Error.Message);
+            }
+            else if (status)
             {
                 dlgWindow(Resource.FORGET_PASSWORD_VALID); status = false;
             }

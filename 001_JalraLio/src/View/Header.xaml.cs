@@ -372,10 +372,11 @@ namespace JalraLio.View {
                 // Each file holds a list of pending entries. The list is consumed from the front,
                 // so the entry at index 0 is always the one being sent.
                 List<newMeasurement> Devices = JsonConvert.DeserializeObject<List<newMeasurement>>(File.ReadAllText(file));
-                // The loop ends when the file's list is empty or when the server answers
-                // Unauthorized. Once _unauthorized is set, every remaining file is skipped by this
-                // same check, and each one is rewritten unchanged.
-                while(Devices.Count != 0 && !this._unauthorized) {
+                // The loop ends when the file's list is empty, when an entry is not accepted, or
+                // when the server answers Unauthorized. Once _unauthorized is set, every remaining
+                // file is skipped by this same check, and each one is rewritten unchanged.
+                bool accepted = true;
+                while(Devices.Count != 0 && !this._unauthorized && accepted) {
                     IRestResponse response;
                     // An entry that carries a newPatient goes to the patient service, which
                     // creates the patient together with its measurement. Any other entry is posted
@@ -394,14 +395,20 @@ namespace JalraLio.View {
                             var details = JObject.Parse(JsonConvert.SerializeObject(response));
                             if((bool)JObject.Parse((string)details["Content"])["status"] == true) {
                                 // An entry leaves the list only when the server answers OK and
-                                // also reports status true. Any other answer leaves it at index 0,
-                                // so the same entry is sent again on the next pass.
+                                // also reports status true. Any other answer leaves it at index 0
+                                // and ends this file, so the entry is sent again on the next sync.
                                 Devices.Remove(Devices[0]);
                                 this.deleted++;
+                            }
+                            else {
+                                accepted = false;
                             }
                             break;
                         case HttpStatusCode.Unauthorized:
                             this._unauthorized = true;
+                            break;
+                        default:
+                            accepted = false;
                             break;
                     }
                 }
@@ -424,6 +431,7 @@ namespace JalraLio.View {
             // With a connection, the timer is enabled again because an earlier unauthorized or
             // offline attempt may have stopped it. Without one, the sync worker is never started.
             if(Tools.Tools.CheckForInternetConnection(this.timer)) {
+                timer.Elapsed -= new ElapsedEventHandler(timerEvent);
                 timer.Elapsed += new ElapsedEventHandler(timerEvent);
                 timer.Interval = 500;
                 timer.Enabled = true;

@@ -90,6 +90,8 @@ namespace JalraLio.View
             NewPatientWindow newPatientWindow = new NewPatientWindow();
             newPatientWindow.activityLevel.Text = "";
             newPatientWindow.activityLevel.SelectedIndex = -1;
+            // It is never shown, so its reachability polling is stopped.
+            newPatientWindow.timer.Stop();
             mainWindow.DataContext = newPatientWindow;
         }
         /// <summary>
@@ -222,10 +224,11 @@ namespace JalraLio.View
                         break;
                     }
                 // setNewPatient maps any exception to NotFound, so every failure of the device
-                // exchange comes here and the entry is stored locally.
+                // exchange comes here. An entry read before the failure is stored locally;
+                // without one the user is told the analyser did not answer.
                 case HttpStatusCode.NotFound:
                     {
-                        if(_newMeasurement.newPatient != null)
+                        if(_newMeasurement != null && _newMeasurement.newPatient != null)
                         {
                             // dataSave runs once here and then once per remaining count. With
                             // save10 at 10 that makes 11 calls in total.
@@ -237,7 +240,10 @@ namespace JalraLio.View
                             }
                             dlgWindow(Resource.POPUP_TITLE, Resource.SYNC_MEASUREMENT_LOCAL_STORAGE_ERROR);
                         }
-                        
+                        else
+                        {
+                            dlgWindow(Resource.POPUP_TITLE, Resource.SYNC_MEASUREMENT_NO_DEVICE);
+                        }
                         break;
                     }
             }
@@ -268,12 +274,14 @@ namespace JalraLio.View
 
         /// <summary>
         /// Stops polling while the device exchange runs. Any exception from start,
-        /// parsedataReceived or close returns NotFound, and close is skipped in that case.
+        /// parsedataReceived or close returns NotFound, and the device is closed in that case too.
         /// </summary>
         private HttpStatusCode setNewPatient()
         {
             timer.Enabled = false;
             timer.Stop();
+            // No entry from an earlier run may be stored if this one fails.
+            _newMeasurement = null;
             try
             {
                 _postNewMeasurement.start();
@@ -285,6 +293,7 @@ namespace JalraLio.View
             }
             catch
             {
+                _postNewMeasurement.close();
                 return HttpStatusCode.NotFound;
             }
         }
@@ -405,12 +414,14 @@ namespace JalraLio.View
                     Tools.Tools.startScan();
                     if (Tools.Tools.startScan().Count > 0)
                     {
+                        bool matched = false;
                         for (int i = 0; i < Tools.Tools.startScan().Count; i++)
                         {
                             // Only a device whose name starts with the configured device name is
                             // used. An empty configured name never matches.
                             if(Tools.Tools.getDeviceName() != "" && Tools.Tools.startScan()[i].DeviceName.StartsWith(Tools.Tools.getDeviceName()))
                             {
+                                matched = true;
                                 // The spinner is shown only when a matching device is in range.
                                 // RunWorkerCompleted hides it again.
                                 if (Tools.Tools.IsInRange(Tools.Tools.startScan()[i]))
@@ -428,10 +439,14 @@ namespace JalraLio.View
                                     dlgWindow(Resource.POPUP_TITLE, Resource.SYNC_MEASUREMENT_NO_DEVICE);
                                     this.syncNewMeasurement.IsEnabled = true;
                                 }
-                            } else
-                            {
-                                dlgWindow(Resource.POPUP_TITLE, Resource.PATIENT_LIST_DEVICE_NOT_SET);
                             }
+                        }
+                        // Other devices in range are passed over; only when none matches is the
+                        // user told that the device is not set.
+                        if (!matched)
+                        {
+                            dlgWindow(Resource.POPUP_TITLE, Resource.PATIENT_LIST_DEVICE_NOT_SET);
+                            this.syncNewMeasurement.IsEnabled = true;
                         }
                     }
                     else
@@ -641,9 +656,25 @@ namespace JalraLio.View
                                 {
                                     if (this.height.Text != "")
                                     {
-                                        if (this.weight.Text != "")
+                                        if (!Tools.Tools.validHeight(this.height.Text.ToString()))
                                         {
-                                            if (this.athletic.IsChecked == true || this.notAthletic.IsChecked == true)
+                                            dlgWindow(Resource.POPUP_TITLE, Resource.PATIENT_LIST_INVALID_HEIGHT);
+                                        }
+                                        else if (!Tools.Tools.validLimitsHeight(this.height.Text.ToString()))
+                                        {
+                                            dlgWindow(Resource.POPUP_TITLE, Resource.PATIENT_INVALID_HEIGHT_LIMITS);
+                                        }
+                                        else if (this.weight.Text != "")
+                                        {
+                                            if (!Tools.Tools.validWeight(this.weight.Text.ToString()))
+                                            {
+                                                dlgWindow(Resource.POPUP_TITLE, Resource.PATIENT_LIST_INVALID_WEIGHT);
+                                            }
+                                            else if (!Tools.Tools.validLimitsWeight(this.weight.Text.ToString()))
+                                            {
+                                                dlgWindow(Resource.POPUP_TITLE, Resource.PATIENT_INVALID_WEIGHT_LIMITS);
+                                            }
+                                            else if (this.athletic.IsChecked == true || this.notAthletic.IsChecked == true)
                                             {
                                                 if (this.activityLevel.SelectedIndex > -1)
                                                 {

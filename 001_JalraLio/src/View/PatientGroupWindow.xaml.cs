@@ -40,6 +40,8 @@ namespace JalraLio.View
             timer.Interval = 20000;
             timer.Enabled = true;
             this.Loaded += PatientGroupWindow_Loaded;
+            // Leaving the screen by any route stops the checks; Loaded starts them again.
+            this.Unloaded += (s, e) => timer.Stop();
             // KeyDown is attached to the whole control, so Enter in any focused child starts the
             // same check as the OK button.
             this.KeyDown += new System.Windows.Input.KeyEventHandler(enterKeyPass);
@@ -89,7 +91,7 @@ namespace JalraLio.View
                         // The name is stored per user, for example in <current
                         // dir>\Data\<email>\raf.ini, before moving to patient creation.
                         IniFile ini = new IniFile(Directory.GetCurrentDirectory() + @"\Data\" + Tools.Tools.getEmail() + @"\raf.ini");
-                        ini.Write("Name", patientGroup.Text.ToString(), "GroupName");
+                        ini.Write("Name", _groupName.groupName, "GroupName");
                         var next = NavigationHelper.FindFrame("_top", this);
                         NavigationService.NavigateTo(@"/View/Content/NewPatientContent.xaml", next);
                     }

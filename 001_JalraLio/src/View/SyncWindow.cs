@@ -56,6 +56,12 @@ namespace JalraLio.View
         }
         private void SyncWindow_Loaded(object sender, DependencyPropertyChangedEventArgs e)
         {
+            // Hiding the screen, or showing it again after a finished sync, keeps what the last
+            // run showed; only a pending measurement resets the screen and starts the upload.
+            if (new IniFile(Directory.GetCurrentDirectory() + "\\Data\\" + Tools.Tools.getEmail() + "\\raf.ini").Read("Synchro", "Synchronized") != "0" || worker.IsBusy)
+            {
+                return;
+            }
 
             close.Visibility = Visibility.Hidden;
             spinnerProgress.Visibility = Visibility.Visible;
@@ -312,14 +318,16 @@ namespace JalraLio.View
 
         private HttpStatusCode doSynchronisation()
         {
-
+            bool pendingNewPatient = false;
             try
             {
                 // Pending new-patient data takes precedence over reading the device. It is deleted
-                // right after loading, so it is sent once at most.
+                // right after loading, so it is sent once at most; a failure below writes it back
+                // for the retry.
                 if (Tools.Tools.getNewPatientData() != null)
                 {
                     _NewMeasurement = Tools.Tools.getNewPatientData();
+                    pendingNewPatient = true;
                     Tools.Tools.deleteNewPatientData();
                 }
                 else
@@ -400,7 +408,13 @@ namespace JalraLio.View
             catch (Exception ex)
             {
                 // Any exception, from the device, the network or the parsing, is reported as
-                // NotFound, which shows the Retry button.
+                // NotFound, which shows the Retry button. The device is closed, and pending
+                // new-patient data is kept for the retry.
+                _postNewMeasurement.close();
+                if (pendingNewPatient)
+                {
+                    Tools.Tools.saveNewPatientData(_NewMeasurement);
+                }
                 return HttpStatusCode.NotFound;
             }
 

@@ -32,6 +32,7 @@ namespace JalraLio.ViewModel
                 if (value != _email)
                 {
                     _email = value;
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Email"));
                 }
             }
         }
@@ -44,6 +45,7 @@ namespace JalraLio.ViewModel
                 if (value != _password)
                 {
                     _password = value;
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Password"));
                 }
             }
         }
@@ -56,6 +58,7 @@ namespace JalraLio.ViewModel
                 if (value != _resultValue)
                 {
                     _resultValue = value;
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("ResultValue"));
                 }
             }
         }
@@ -66,8 +69,9 @@ namespace JalraLio.ViewModel
             {
                 if (_sendCommand == null)
                 {
-                    // Built once and cached; the enable check reads the fields each time it runs.
-                    _sendCommand = new GalaSoft.MvvmLight.Command.RelayCommand(Authentification, () => { return !String.IsNullOrEmpty(_email) && !String.IsNullOrEmpty(_password); });
+                    // Built once and cached; the enable check reads the fields each time WPF
+                    // requeries it.
+                    _sendCommand = new RelayCommand(Authentification, () => { return !String.IsNullOrEmpty(_email) && !String.IsNullOrEmpty(_password); });
                 }
 
                 return _sendCommand;

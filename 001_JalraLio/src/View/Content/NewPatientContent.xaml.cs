@@ -124,6 +124,7 @@ namespace JalraLio.View.Content
         {
             this.syncAll.Visibility = Visibility.Hidden;
             this.afterSync.Visibility = Visibility.Visible;
+            this.syncNewMeasurement.IsEnabled = true;
             if (this._unauthorized)
             {
                 timer.Enabled = false; timer.Stop();
@@ -133,9 +134,10 @@ namespace JalraLio.View.Content
             else
             {
                 // This is also true when nothing was attempted (0 == 0), so an empty upload shows
-                // the success message. The results button is enabled only on this path, so it
-                // opens the list for the measurements actually sent.
-                if (this._deleted == this._toDelete)
+                // the success message; an upload that failed with an error shows the failure. The
+                // results button is enabled only on this path, so it opens the list for the
+                // measurements actually sent.
+                if (e.Error == null && this._deleted == this._toDelete)
                 {
                     dlgWindow(JalraLio.Resources.Resource.POPUP_TITLE, JalraLio.Resources.Resource.PATIENT_LIST_SUCCESS);
                     this.checkResults.IsEnabled = true;
@@ -174,11 +176,12 @@ namespace JalraLio.View.Content
             this.syncNewMeasurement.IsEnabled = true;
             this.newPatient.Text = "";
             this.weight.Text = "";
-            // The counter and the upload button only change after a measurement was actually
-            // stored.
+            // The counter only changes after a measurement was actually stored; the upload button
+            // is enabled again whenever measurements are pending.
             if (_noDevice)
             {
                 dlgWindow(JalraLio.Resources.Resource.POPUP_TITLE, JalraLio.Resources.Resource.NEW_PATIENT_CONTENT_MSG_3);
+                this.syncAllMeasure.IsEnabled = this._count > 0;
             }
             else
             {
@@ -245,6 +248,7 @@ namespace JalraLio.View.Content
             }
             catch (Exception e)
             {
+                _postNewMeasurement.close();
                 _noDevice = true;
             }
         }
@@ -402,8 +406,10 @@ namespace JalraLio.View.Content
                 _patientName = newPatient.Text.ToString();
                 spinnerProgress.Visibility = Visibility.Visible;
                 syncNewMeasurement.IsEnabled = false;
-                // The worker is started only when idle, and the button stays disabled until it
-                // completes, so a measurement runs at most once at a time.
+                syncAllMeasure.IsEnabled = false;
+                // The worker is started only when idle, and both buttons stay disabled until it
+                // completes, so a measurement runs at most once at a time and no upload rewrites
+                // the file meanwhile.
                 if (!worker.IsBusy)
                 {
                     worker.RunWorkerAsync();
@@ -415,6 +421,7 @@ namespace JalraLio.View.Content
                 _patientName = newPatient.Text.ToString();
                 spinnerProgress.Visibility = Visibility.Visible;
                 syncNewMeasurement.IsEnabled = false;
+                syncAllMeasure.IsEnabled = false;
                 if (!worker.IsBusy)
                 {
                     worker.RunWorkerAsync();
@@ -431,6 +438,8 @@ namespace JalraLio.View.Content
             {
                 spinner_Progress.Visibility = Visibility.Visible;
                 this.syncAllMeasure.IsEnabled = false;
+                // Saving a measurement waits for the upload, which rewrites the same file.
+                this.syncNewMeasurement.IsEnabled = false;
                 if (!workerAllMeasurement.IsBusy)
                 {
                     workerAllMeasurement.RunWorkerAsync();

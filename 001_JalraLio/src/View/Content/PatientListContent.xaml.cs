@@ -77,7 +77,7 @@ namespace JalraLio.View.Content
                 {
                     return true;
                 }
-                if (((string)o).Contains(patientList.Text))
+                if (((Patient)o).FullName.Contains(patientList.Text))
                 {
                     return true;
                 }
@@ -236,6 +236,9 @@ namespace JalraLio.View.Content
             }
             catch
             {
+                // A request that throws, or a reply that cannot be read, counts as no connection,
+                // so the cached list is shown.
+                _response = HttpStatusCode.RequestTimeout;
             }
             return l.OrderBy(item => item.FirstName).ToList();
         }
@@ -268,8 +271,9 @@ namespace JalraLio.View.Content
             string json_cmbItems;
 
             // The cache is written before birth dates are reformatted, so the file keeps the raw
-            // server values and formatting is applied again after loading it.
-            if (Tools.Tools.CheckForInternetConnection(timer))
+            // server values and formatting is applied again after loading it. Only a list the
+            // server sent replaces it.
+            if (_response == HttpStatusCode.OK && Tools.Tools.CheckForInternetConnection(timer))
             {
                 json_cmbItems = JsonConvert.SerializeObject(_patientList.ToArray());
                 File.WriteAllText(Directory.GetCurrentDirectory() + "\\Data\\" + Tools.Tools.getEmail() + "\\patientList.json", json_cmbItems);
@@ -280,6 +284,8 @@ namespace JalraLio.View.Content
             {
                 //Session expired
                 case HttpStatusCode.Unauthorized:
+                    timer.Enabled = false;
+                    timer.Stop();
                     var target = NavigationHelper.FindFrame("_top", this);
                     NavigationCommands.GoToPage.Execute("/View/AuthentificationWindow.xaml", target);
                     break;
@@ -456,7 +462,7 @@ namespace JalraLio.View.Content
         }
 
         /// <summary>
-        /// text_search is built from key names in search_KeyDown, not from the box text. Matching
+        /// text_search is built from the keys typed in search_KeyDown, not from the box text. Matching
         /// is a case-insensitive prefix on first, last or full name, and the first match is
         /// selected.
         /// </summary>
@@ -521,8 +527,8 @@ namespace JalraLio.View.Content
 
         private void search_KeyDown(object sender, KeyEventArgs e)
         {
-            // Only key names made of word characters and single spaces are added to the prefix;
-            // Key.Return is handled first and resets it.
+            // Letters, digits and the space bar add their character to the prefix; Return, Shift
+            // and other keys add nothing, and Return is handled first and resets it.
             Regex rg = new Regex(@"^([\w\d]+[ ]?)+$");
             if (e.Key == Key.Return)
             {
@@ -543,9 +549,13 @@ namespace JalraLio.View.Content
             {
                 text_search = "";
             }
+            string typed = e.Key == Key.Space ? " "
+                : e.Key >= Key.D0 && e.Key <= Key.D9 ? ((int)(e.Key - Key.D0)).ToString()
+                : e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9 ? ((int)(e.Key - Key.NumPad0)).ToString()
+                : e.Key >= Key.A && e.Key <= Key.Z ? e.Key.ToString() : "";
             if (rg.IsMatch(e.Key.ToString()))
             {
-                text_search += e.Key;
+                text_search += typed;
             }
         }
     }

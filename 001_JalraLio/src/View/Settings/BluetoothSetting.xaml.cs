@@ -33,8 +33,8 @@ namespace JalraLio.View.Settings
         public BluetoothSetting()
         {
             InitializeComponent();
-            initializeWorker();
             _spManager = new SerialPortManager();
+            initializeWorker();
             Loaded += BT_config_Loaded;
         }
 
@@ -116,6 +116,11 @@ namespace JalraLio.View.Settings
             // The path is built from the current working directory, not from the executable's
             // folder.
             IniFile ini = new IniFile(Directory.GetCurrentDirectory() + @"\Config\BX.ini");
+            // A failed lookup leaves no port, so the pairing error below is shown.
+            if (e.Error != null)
+            {
+                _spManager.CurrentSerialSettings.PortName = "";
+            }
 
             // Each entry in _devices has the form "name | address". Index 0 of the split is the
             // name, index 1 is the address, and Trim drops the spaces around the separator.
@@ -309,8 +314,9 @@ namespace JalraLio.View.Settings
                     ini.DeleteSection("Bluetooth");
                 }
             }
-            catch (Exception )
+            catch (Exception ex)
             {
+                dlgWindow(Resource.POPUP_TITLE, ex.Message);
             }
         }
 
