@@ -152,7 +152,7 @@ namespace UIShell.CommService
             }
             if (OnExtensionChanged != null)
             {
-                OnExtensionChanged(this, new EventArgs() { });
+                OnExtensionChanged(this, new EventArgs());
             }
         }
 

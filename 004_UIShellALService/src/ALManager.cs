@@ -74,7 +74,7 @@ namespace UIShell.ALService
                     // by the owning bundle.
                     adapterClassStr = node.Attributes["Type"].Value;
 
-                    atBase =  System.Activator.CreateInstance((System.Type)extension.Owner.LoadClass(adapterClassStr)) as ALBaseService;
+                    atBase = System.Activator.CreateInstance(extension.Owner.LoadClass(adapterClassStr)) as ALBaseService;
 
                     // With duplicate ALType values the first registered service wins and later
                     // ones are dropped.

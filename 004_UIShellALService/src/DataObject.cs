@@ -236,12 +236,12 @@ namespace UIShell.ALService
                         int len8 = len1 % 8 == 0 ? len1 / 8 : len1 / 8 + 1;
                         if (value.Length >= 1 + len8)
                         {
-                            byte[] mValueBytes = new byte[len8];
-                            Array.Copy(value, 1, mValueBytes, 0, len8);
+                            byte[] valueBytes = new byte[len8];
+                            Array.Copy(value, 1, valueBytes, 0, len8);
                             string realStr = string.Empty;
                             for (int i = 0; i < len8; i++)
                             {
-                                realStr += Convert.ToString(mValueBytes[i], 2).PadLeft(8, '0');
+                                realStr += Convert.ToString(valueBytes[i], 2).PadLeft(8, '0');
                             }
                             mValue = realStr.Substring(0, len1);
                         }
