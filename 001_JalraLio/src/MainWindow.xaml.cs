@@ -34,9 +34,9 @@ namespace JalraLio
         {
             InitializeComponent();
             this.Loaded += MainWindow_Loaded;
-            Tools.Tools.SetFullControlPermissionsToEveryone(Directory.GetCurrentDirectory() + "\\Config");
-            Tools.Tools.SetFullControlPermissionsToEveryone(Directory.GetCurrentDirectory() + "\\Data");
-            CultureManager.UICulture = new CultureInfo(Tools.Tools.getCUlture());
+            Tools.Tools.SetFullControlPermissionsToCurrentUser(Directory.GetCurrentDirectory() + "\\Config");
+            Tools.Tools.SetFullControlPermissionsToCurrentUser(Directory.GetCurrentDirectory() + "\\Data");
+            CultureManager.UICulture = new CultureInfo(Tools.Tools.getCulture());
             initializeWorker();
 
          }

@@ -378,7 +378,7 @@ namespace JalraLio.Tools
 
         }
 
-        public static string getCUlture()
+        public static string getCulture()
         {
          
             IniFile bx = new IniFile(Directory.GetCurrentDirectory() + @"\Config\BX.ini");
@@ -716,7 +716,7 @@ namespace JalraLio.Tools
                 return false;
             }
         }
-        public static void SetFullControlPermissionsToEveryone(string path)
+        public static void SetFullControlPermissionsToCurrentUser(string path)
         {
             // Only the account that runs the program gets the rights, not every local user.
             var usersIdentity = WindowsIdentity.GetCurrent().User;

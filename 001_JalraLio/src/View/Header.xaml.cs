@@ -241,8 +241,8 @@ namespace JalraLio.View {
         /// </summary>
         private void setPAworker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
             if(_ph != null) {
-                var jarry = JsonConvert.SerializeObject(_ph);
-                File.WriteAllText(Directory.GetCurrentDirectory() + "\\PhysicalActivity.json", jarry);
+                var json = JsonConvert.SerializeObject(_ph);
+                File.WriteAllText(Directory.GetCurrentDirectory() + "\\PhysicalActivity.json", json);
             }
         }
 
@@ -371,21 +371,21 @@ namespace JalraLio.View {
             foreach(string file in this._files) {
                 // Each file holds a list of pending entries. The list is consumed from the front,
                 // so the entry at index 0 is always the one being sent.
-                List<newMeasurement> Devices = JsonConvert.DeserializeObject<List<newMeasurement>>(File.ReadAllText(file));
+                List<newMeasurement> measurements = JsonConvert.DeserializeObject<List<newMeasurement>>(File.ReadAllText(file));
                 // The loop ends when the file's list is empty, when an entry is not accepted, or
                 // when the server answers Unauthorized. Once _unauthorized is set, every remaining
                 // file is skipped by this same check, and each one is rewritten unchanged.
                 bool accepted = true;
-                while(Devices.Count != 0 && !this._unauthorized && accepted) {
+                while(measurements.Count != 0 && !this._unauthorized && accepted) {
                     IRestResponse response;
                     // An entry that carries a newPatient goes to the patient service, which
                     // creates the patient together with its measurement. Any other entry is posted
                     // as a plain measurement.
-                    if(Devices[0].newPatient != null) {
-                        response = _newPatientService.newPatient(Devices[0], Tools.Tools.getToken());
+                    if(measurements[0].newPatient != null) {
+                        response = _newPatientService.newPatient(measurements[0], Tools.Tools.getToken());
                     }
                     else {
-                        response = _postNewMeasurement.postNewMeasurement(Devices[0], Tools.Tools.getToken());
+                        response = _postNewMeasurement.postNewMeasurement(measurements[0], Tools.Tools.getToken());
                     }
                     switch(response.StatusCode) {
                         case HttpStatusCode.OK:
@@ -397,7 +397,7 @@ namespace JalraLio.View {
                                 // An entry leaves the list only when the server answers OK and
                                 // also reports status true. Any other answer leaves it at index 0
                                 // and ends this file, so the entry is sent again on the next sync.
-                                Devices.Remove(Devices[0]);
+                                measurements.Remove(measurements[0]);
                                 this.deleted++;
                             }
                             else {
@@ -414,13 +414,13 @@ namespace JalraLio.View {
                 }
                 // A file is deleted only when every entry in it was accepted. Otherwise the
                 // entries still pending overwrite it, so the next sync resumes from them.
-                if(Devices.Count == 0) {
+                if(measurements.Count == 0) {
                     File.Delete(file);
                     this._count++;
                 }
                 else {
-                    var jarry = JsonConvert.SerializeObject(Devices.ToArray());
-                    File.WriteAllText(file, jarry);
+                    var json = JsonConvert.SerializeObject(measurements.ToArray());
+                    File.WriteAllText(file, json);
                 }
             }
         }

@@ -748,7 +748,7 @@ namespace JalraLio.View
         /// </summary>
         private void setactivityLevel(object sender, EventArgs e)
         {
-            List<string> hello = new List<string>();
+            List<string> activityLevels = new List<string>();
             List<PhysicalActivity> tmp_pa = Tools.Tools.setPA();
             Console.WriteLine("setactivityLevel - itemsCount: " + tmp_pa.Count);
 
@@ -756,43 +756,43 @@ namespace JalraLio.View
             {
                 if (this.athletic.IsChecked == false)
                 {
-                    hello.Add(Resource.ACTIVITY_LEVEL_VERY_LOW);
-                    hello.Add(Resource.ACTIVITY_LEVEL_LOW);
-                    hello.Add(Resource.ACTIVITY_LEVEL_AVERAGE);
-                    hello.Add(Resource.ACTIVITY_LEVEL_HIGH);
-                    hello.Add(Resource.ACTIVITY_LEVEL_VERY_HIGH);
+                    activityLevels.Add(Resource.ACTIVITY_LEVEL_VERY_LOW);
+                    activityLevels.Add(Resource.ACTIVITY_LEVEL_LOW);
+                    activityLevels.Add(Resource.ACTIVITY_LEVEL_AVERAGE);
+                    activityLevels.Add(Resource.ACTIVITY_LEVEL_HIGH);
+                    activityLevels.Add(Resource.ACTIVITY_LEVEL_VERY_HIGH);
                 }
                 else
                 {
-                    hello.Add(Resource.ACTIVITY_LEVEL_VERY_LOW_P);
-                    hello.Add(Resource.ACTIVITY_LEVEL_LOW_P);
-                    hello.Add(Resource.ACTIVITY_LEVEL_AVERAGE_P);
-                    hello.Add(Resource.ACTIVITY_LEVEL_HIGH_P);
-                    hello.Add(Resource.ACTIVITY_LEVEL_VERY_HIGH_P);
+                    activityLevels.Add(Resource.ACTIVITY_LEVEL_VERY_LOW_P);
+                    activityLevels.Add(Resource.ACTIVITY_LEVEL_LOW_P);
+                    activityLevels.Add(Resource.ACTIVITY_LEVEL_AVERAGE_P);
+                    activityLevels.Add(Resource.ACTIVITY_LEVEL_HIGH_P);
+                    activityLevels.Add(Resource.ACTIVITY_LEVEL_VERY_HIGH_P);
                 }
             } else
             {
                 if (this.athletic.IsChecked == false)
                 {
-                    hello.Add(Resource.ACTIVITY_LEVEL_VERY_LOW);
-                    hello.Add(Resource.ACTIVITY_LEVEL_LOW);
-                    hello.Add(Resource.ACTIVITY_LEVEL_AVERAGE);
-                    hello.Add(Resource.ACTIVITY_LEVEL_HIGH);
-                    hello.Add(Resource.ACTIVITY_LEVEL_VERY_HIGH);
+                    activityLevels.Add(Resource.ACTIVITY_LEVEL_VERY_LOW);
+                    activityLevels.Add(Resource.ACTIVITY_LEVEL_LOW);
+                    activityLevels.Add(Resource.ACTIVITY_LEVEL_AVERAGE);
+                    activityLevels.Add(Resource.ACTIVITY_LEVEL_HIGH);
+                    activityLevels.Add(Resource.ACTIVITY_LEVEL_VERY_HIGH);
                 }
                 else
                 {
-                    hello.Add(Resource.ACTIVITY_LEVEL_VERY_LOW_P);
-                    hello.Add(Resource.ACTIVITY_LEVEL_LOW_P);
-                    hello.Add(Resource.ACTIVITY_LEVEL_AVERAGE_P);
-                    hello.Add(Resource.ACTIVITY_LEVEL_HIGH_P);
-                    hello.Add(Resource.ACTIVITY_LEVEL_VERY_HIGH_P);
+                    activityLevels.Add(Resource.ACTIVITY_LEVEL_VERY_LOW_P);
+                    activityLevels.Add(Resource.ACTIVITY_LEVEL_LOW_P);
+                    activityLevels.Add(Resource.ACTIVITY_LEVEL_AVERAGE_P);
+                    activityLevels.Add(Resource.ACTIVITY_LEVEL_HIGH_P);
+                    activityLevels.Add(Resource.ACTIVITY_LEVEL_VERY_HIGH_P);
                 }
             }          
             
             // Five items are listed, so SelectedIndex is 0 to 4 and the stored level is "1" to
             // "5".
-            activityLevel.ItemsSource = hello;
+            activityLevel.ItemsSource = activityLevels;
 
             activityLevel.IsEnabled = true;
 

@@ -162,17 +162,17 @@ namespace JalraLio.View
             // connection.
             if (Tools.Tools.CheckForInternetConnection(timer))            //Check if connected to the internet
             {
-                IRestResponse json = _check.checkGroupName(_groupName, Tools.Tools.getToken());
-                if (json.StatusCode == HttpStatusCode.OK)
+                IRestResponse reply = _check.checkGroupName(_groupName, Tools.Tools.getToken());
+                if (reply.StatusCode == HttpStatusCode.OK)
                 {
                     // The response object is serialized to JSON only to read its Content back as a
                     // string. That body must hold a boolean "status", or the cast below throws
                     // inside the worker.
-                    dynamic raw = JObject.Parse(JsonConvert.SerializeObject(json));
+                    dynamic raw = JObject.Parse(JsonConvert.SerializeObject(reply));
                     JObject result = JObject.Parse((String)raw.Content);
                     status = (Boolean)result["status"];
                 }
-                return json.StatusCode;
+                return reply.StatusCode;
             }
             else
             {

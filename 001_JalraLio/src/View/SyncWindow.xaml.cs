@@ -47,14 +47,13 @@ namespace JalraLio.View
             // IsVisibleChanged fires both when the control is shown and when it is hidden, so this
             // handler runs on each change and relies on the checks below to avoid starting a
             // second sync.
-            this.IsVisibleChanged += new DependencyPropertyChangedEventHandler
-            (SyncWindow_Loaded); ;
+            this.IsVisibleChanged += new DependencyPropertyChangedEventHandler(SyncWindow_IsVisibleChanged);
 
             initializeWorker();
 
 
         }
-        private void SyncWindow_Loaded(object sender, DependencyPropertyChangedEventArgs e)
+        private void SyncWindow_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Hiding the screen, or showing it again after a finished sync, keeps what the last
             // run showed; only a pending measurement resets the screen and starts the upload.
@@ -469,7 +468,7 @@ namespace JalraLio.View
 
         /// <summary>
         /// The in-progress text is set here because this path starts the worker directly and skips
-        /// SyncWindow_Loaded.
+        /// SyncWindow_IsVisibleChanged.
         /// </summary>
         private async void syncNewMeasure(object sender, RoutedEventArgs e)
         {

@@ -54,7 +54,7 @@ namespace JalraLio.View.Content
         private void initializeWorkerAllMeasurement()
         {
             this.workerAllMeasurement.DoWork += new DoWorkEventHandler(workerAllMeasurement_DoWork);
-            this.workerAllMeasurement.RunWorkerCompleted += new RunWorkerCompletedEventHandler(workerworkerAllMeasurement_RunWorkerCompleted);
+            this.workerAllMeasurement.RunWorkerCompleted += new RunWorkerCompletedEventHandler(workerAllMeasurement_RunWorkerCompleted);
             this.workerAllMeasurement.ProgressChanged += new ProgressChangedEventHandler(workerAllMeasurement_ProgressChanged);
             this.workerAllMeasurement.WorkerReportsProgress = true;
             this.workerAllMeasurement.WorkerSupportsCancellation = true;
@@ -120,7 +120,7 @@ namespace JalraLio.View.Content
 
         }
 
-        private void workerworkerAllMeasurement_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void workerAllMeasurement_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             this.syncAll.Visibility = Visibility.Hidden;
             this.afterSync.Visibility = Visibility.Visible;
@@ -273,21 +273,21 @@ namespace JalraLio.View.Content
             {
                 if (item.Equals($"{Directory.GetCurrentDirectory()}\\Data\\{Tools.Tools.getEmail()}\\patientData\\0.json"))
                 {
-                    var test = JsonConvert.DeserializeObject<List<newMeasurement>>(File.ReadAllText(item));
+                    var measurements = JsonConvert.DeserializeObject<List<newMeasurement>>(File.ReadAllText(item));
                     // The index only advances when an entry stays in the list. An accepted entry
                     // is removed, which shifts the next one into slot i. For example, with three
                     // entries where the first two are accepted and the third is refused, i stays 0
                     // twice, then becomes 1 and the loop ends with one entry left.
-                    while (test.Count != 0 && !_unauthorized && i < test.Count)
+                    while (measurements.Count != 0 && !_unauthorized && i < measurements.Count)
                     {
                         if (_unauthorized)
                             break;
                         // Only entries with a null newPatient are sent and counted. Any other
                         // entry is kept in the file untouched.
-                        if (test[i].newPatient == null)
+                        if (measurements[i].newPatient == null)
                         {
                             _toDelete++;
-                            var response = _postNewMeasurement.postNewMeasurement(test[i], Tools.Tools.getToken());
+                            var response = _postNewMeasurement.postNewMeasurement(measurements[i], Tools.Tools.getToken());
                             var statusCode = response.StatusCode;
                             switch (statusCode)
                             {
@@ -299,7 +299,7 @@ namespace JalraLio.View.Content
                                     dynamic result = JObject.Parse(JsonConvert.SerializeObject(response));
                                     if ((bool)JObject.Parse((string)result.Content)["status"])
                                     {
-                                        test.Remove(test[i]);
+                                        measurements.Remove(measurements[i]);
                                         this._deleted++;
                                     }
                                     else
@@ -325,13 +325,13 @@ namespace JalraLio.View.Content
                     }
                     // An emptied list deletes the file, so the next measurement starts a fresh
                     // one. Otherwise only the entries that were not accepted are rewritten.
-                    if (test.Count == 0)
+                    if (measurements.Count == 0)
                     {
                         File.Delete(item);
                     }
                     else
                     {
-                        string json = JsonConvert.SerializeObject(test.ToArray());
+                        string json = JsonConvert.SerializeObject(measurements.ToArray());
                         File.WriteAllText(item, json);
                     }
                 }

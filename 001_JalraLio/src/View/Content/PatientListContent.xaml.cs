@@ -211,9 +211,9 @@ namespace JalraLio.View.Content
                 {
                     // The response object is round-tripped through JSON to read its Content
                     // string, which must hold a JSON array of patient objects.
-                    dynamic stuff =
+                    dynamic responseJson =
                         JObject.Parse(JsonConvert.SerializeObject(response));
-                    JArray parsed = JArray.Parse((string)stuff.Content);
+                    JArray parsed = JArray.Parse((string)responseJson.Content);
                     // Count numbers patients in server order starting at 1, before the list is
                     // sorted by first name.
                     _count = 1;
@@ -251,7 +251,7 @@ namespace JalraLio.View.Content
         {
             DateTime t = Convert.ToDateTime(val);
 
-            var dtfi = new System.Globalization.CultureInfo(Tools.Tools.getCUlture());
+            var dtfi = new System.Globalization.CultureInfo(Tools.Tools.getCulture());
             return t.ToString("d", dtfi);
         }
 
@@ -311,10 +311,10 @@ namespace JalraLio.View.Content
 
                     if (File.Exists(Directory.GetCurrentDirectory() + "\\Data\\" + Tools.Tools.getEmail() + "\\patientList.json"))
                     {
-                        List<Patient> child = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Patient>>(File.ReadAllText(Directory.GetCurrentDirectory() + "\\Data\\" + Tools.Tools.getEmail() + "\\patientList.json"));
-                        _patientList = child;
+                        List<Patient> cachedList = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Patient>>(File.ReadAllText(Directory.GetCurrentDirectory() + "\\Data\\" + Tools.Tools.getEmail() + "\\patientList.json"));
+                        _patientList = cachedList;
 
-                        if (child.Count != 0)
+                        if (cachedList.Count != 0)
                         {
                             foreach (Patient p in _patientList)
                             {
