@@ -75,7 +75,7 @@ namespace JalraLio
             if (_ph != null) 
             {
                 var json = JsonConvert.SerializeObject(_ph);
-                File.WriteAllText((Directory.GetCurrentDirectory() + "\\PhysicalActivity.json"), json);
+                File.WriteAllText(Directory.GetCurrentDirectory() + "\\PhysicalActivity.json", json);
             }
            
         }

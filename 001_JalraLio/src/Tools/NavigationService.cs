@@ -50,10 +50,6 @@ namespace JalraLio.Tools
 
         public static void NavigateTo(object win, IInputElement target)
         {
-            if (NavigationStack.Count > 0)
-            {
-                var currentUri = NavigationStack.Peek();
-            }
             NavigationStack.Push(win);
 
             NavigationCommands.GoToPage.Execute(win, target);

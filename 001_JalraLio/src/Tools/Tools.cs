@@ -389,9 +389,8 @@ namespace JalraLio.Tools
             }
             else
             {
-                IniFile up_bx = new IniFile(Directory.GetCurrentDirectory() + @"\Config\BX.ini");
-                up_bx.Write("CultureIndex", Tools.getIndex(cultureInfo.Name).ToString(), "CultureInfo");
-                up_bx.Write("CultureValue", cultureInfo.Name, "CultureInfo"); return cultureInfo.Name; 
+                bx.Write("CultureIndex", Tools.getIndex(cultureInfo.Name).ToString(), "CultureInfo");
+                bx.Write("CultureValue", cultureInfo.Name, "CultureInfo"); return cultureInfo.Name; 
             }
            
             
@@ -616,7 +615,7 @@ namespace JalraLio.Tools
             }
             catch (SocketException e)
             {
-                if (e.ErrorCode == 10040)
+                if (e.SocketErrorCode == SocketError.MessageSize)
                 {
                     return true;
                 }

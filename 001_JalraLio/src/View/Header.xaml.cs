@@ -53,9 +53,9 @@ namespace JalraLio.View {
         /// changed on the UI thread, hence Dispatcher.Invoke.
         /// </summary>
         private void timerEvent(object sender, ElapsedEventArgs e) {
-            Dispatcher.Invoke((Action)(() => {
+            Dispatcher.Invoke(() => {
                 updateLocalCount();
-            }));
+            });
         }
 
         public void updateLocalCount() {
@@ -319,7 +319,7 @@ namespace JalraLio.View {
             NavigationService.NavigateTo("/View/Settings/ProxySettings.xaml", c_Frame);
         }
         private void contactUrl(object sender, RoutedEventArgs e) {
-            System.Diagnostics.Process.Start(new ProcessStartInfo(("http://www.vendor.example/nous-contacter/")));
+            System.Diagnostics.Process.Start(new ProcessStartInfo("http://www.vendor.example/nous-contacter/"));
         }
         /// <summary>
         /// Replaces any earlier dialog in _Mdlg and blocks until it is closed. The status flag

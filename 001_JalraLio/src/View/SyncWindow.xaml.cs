@@ -74,15 +74,12 @@ namespace JalraLio.View
             syncNewMeasurement.Visibility = Visibility.Hidden;
             measurementDetails.Visibility = Visibility.Hidden;
 
-            var iniFileSynchro = new IniFile(Directory.GetCurrentDirectory() + "\\Data\\" + Tools.Tools.getEmail() + "\\raf.ini");
-
-
             // The upload starts only when the Synchronized key exists and reads "0". Completion
             // always writes "1", so showing the screen again does not resend the same measurement.
             // The IsBusy check avoids the InvalidOperationException that RunWorkerAsync throws
             // while a run is in progress.
-            if (iniFileSynchro.KeyExists("Synchro", "Synchronized") 
-                &&( iniFileSynchro.Read("Synchro", "Synchronized") == "0") 
+            if (iniFile.KeyExists("Synchro", "Synchronized") 
+                &&( iniFile.Read("Synchro", "Synchronized") == "0") 
                 && (!worker.IsBusy))
             {
                 try

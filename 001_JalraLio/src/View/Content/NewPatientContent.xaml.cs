@@ -43,7 +43,7 @@ namespace JalraLio.View.Content
             InitializeComponent();
             timer = new System.Timers.Timer();
             timer.Elapsed += new System.Timers.ElapsedEventHandler(timerEvent);
-            timer.Interval = (20000); // 20s
+            timer.Interval = 20000; // 20s
             timer.Enabled = true;
 
             this.Loaded += new RoutedEventHandler(NewPatientContent_Loaded);

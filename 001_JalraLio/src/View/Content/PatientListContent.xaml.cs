@@ -449,7 +449,7 @@ namespace JalraLio.View.Content
         {
             if (patientList.Items.Count != 0)
             {
-                if (((Patient)patientList.SelectedItem) != null)
+                if (patientList.SelectedItem != null)
                 {
                     selectedPatient.Content = ((Patient)patientList.SelectedItem).FullName;
                     search.Text = ((Patient)patientList.SelectedItem).FullName;
@@ -550,8 +550,8 @@ namespace JalraLio.View.Content
                 text_search = "";
             }
             string typed = e.Key == Key.Space ? " "
-                : e.Key >= Key.D0 && e.Key <= Key.D9 ? ((int)(e.Key - Key.D0)).ToString()
-                : e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9 ? ((int)(e.Key - Key.NumPad0)).ToString()
+                : e.Key >= Key.D0 && e.Key <= Key.D9 ? (e.Key - Key.D0).ToString()
+                : e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9 ? (e.Key - Key.NumPad0).ToString()
                 : e.Key >= Key.A && e.Key <= Key.Z ? e.Key.ToString() : "";
             if (rg.IsMatch(e.Key.ToString()))
             {
