@@ -28,10 +28,9 @@ namespace JalraLio.View
         /// <param name="e"></param>
         private void Next(object sender, RoutedEventArgs e)
         {
-            // The loop body always returns, so this acts as an if: advance one step while below 4,
-            // otherwise disable the button. Reaching step 4 leaves Next enabled until one more
-            // click.
-            while (_count < 4)
+            // Advances one step while below 4, otherwise disables the button. Reaching step 4
+            // leaves Next enabled until one more click.
+            if (_count < 4)
             {
                 previous.IsEnabled = true;
                 _count++;
@@ -53,7 +52,7 @@ namespace JalraLio.View
         {
             // Same pattern as Next: step back while above 1; the click at step 1 disables
             // Previous.
-            while (_count > 1)
+            if (_count > 1)
             {
                 next.IsEnabled = true;
                 _count--;
